@@ -123,9 +123,7 @@ namespace ZennoVan.Common.VersionUpdater
         {
             get
             {
-                // SettingGet returns null when there is no config path, and Convert.ToInt32 turns
-                // null into 0, so the result is 0 rather than 30. Non-numeric text throws
-                // FormatException.
+                // Non-numeric text throws FormatException.
                 return Convert.ToInt32(SettingGet("CleanUpDays", "30"));
             }
             set { SettingSave("CleanUpDays", value.ToString()); }
@@ -473,9 +471,7 @@ namespace ZennoVan.Common.VersionUpdater
                 KeyValueConfigurationElement element = xmlconfig.AppSettings.Settings[settingName];
                 return element != null ? element.Value : defaultValue;
             }
-            // Null is returned here even when a default is given, so callers receive null rather
-            // than their default whenever the config path is empty.
-            return null;
+            return defaultValue;
         }
 
 
