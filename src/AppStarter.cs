@@ -65,6 +65,9 @@ namespace ZennoVan.Common.VersionUpdater
 
         public static void CloseForm()
         {
+            // Without a window there is nothing to close.
+            if (_form == null)
+                return;
             try
             {
                 // The close is marshalled to the window thread before that thread is aborted. Any
@@ -127,6 +130,17 @@ namespace ZennoVan.Common.VersionUpdater
         }
 
         public bool IsVisible { get; set; }
+
+        /// <summary>
+        /// Application.Run shows the window at once, which also raises Load. Until IsVisible is
+        /// set the window is hidden again in the same call, before it is drawn.
+        /// </summary>
+        protected override void SetVisibleCore(bool value)
+        {
+            base.SetVisibleCore(value);
+            if (value && !IsVisible)
+                base.SetVisibleCore(false);
+        }
 
         public void SetOnProgressEvent(object sender, string fileName, int percent)
         {
@@ -223,8 +237,10 @@ namespace ZennoVan.Common.VersionUpdater
 
         private void AppStarter_FormClosed(object sender, FormClosedEventArgs e)
         {
-            // Clearing the instance means the next static call starts a new thread and window.
-            _form = null;
+            // Clearing the instance means the next static call starts a new thread and window. The
+            // lock keeps Instance from returning the instance cleared between its check and return.
+            lock (_locker)
+                _form = null;
             if (CloseEvent != null)
                 CloseEvent(sender, e);
         }

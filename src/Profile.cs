@@ -349,8 +349,9 @@ namespace ZennoVan.Common.VersionUpdater
             if (!File.Exists(jobofficeExePath))
                 throw new FileNotFoundException(String.Format("Filen {0} finnes ikke.", jobofficeExePath), jobofficeExePath);
 
-            // The profile name is passed as the only command-line argument.
-            Process.Start(new ProcessStartInfo(jobofficeExePath, Name));
+            // The profile name is passed as the only command-line argument, quoted so that a name
+            // with spaces stays one argument.
+            Process.Start(new ProcessStartInfo(jobofficeExePath, "\"" + Name + "\""));
         }
 
         public void Register()
@@ -373,7 +374,7 @@ namespace ZennoVan.Common.VersionUpdater
         public void Create(string environmentID, bool allowDownload)
         {
             // Copy default config file
-            String appLauncherConfigPath = ProfileHelper.AppLauncherPath ?? Application.StartupPath;
+            String appLauncherConfigPath = ProfileHelper.AppLauncherPath ?? Application.ExecutablePath;
             var appLauncherDir = new FileInfo(appLauncherConfigPath).Directory.FullName;
             // Creating Bin here lets IsValidProfile pass once the config file exists.
             Directory.CreateDirectory(Path.Combine(ProfilePath, "Bin"));

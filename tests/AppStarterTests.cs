@@ -17,7 +17,8 @@ namespace ZennoVan.Common.VersionUpdater.Tests
             Assert.True(AppStarter.IsInstanciated());
             Assert.Equal("Starter", form.Controls.Find("ulbStatus", true)[0].Text);
 
-            // Hidden after the first update until SetVisible(true); the panels count only in a shown window.
+            // Hidden until SetVisible(true); the panels count only in a shown window.
+            Assert.False(form.Visible);
             AppStarter.ProgressVisible = true;
             Assert.False(form.Visible);
             Assert.Equal(DialogResult.OK, AppStarter.ShowForm());

@@ -177,6 +177,21 @@ namespace ZennoVan.Common.VersionUpdater.Tests
             Assert.Equal("env-1", profile.EnvironmentId);
             Assert.Equal("10.0.0.0", profile.InstalledVersion);
             Assert.Equal("10.0.0.0", profile.CurrentVersion);
+
+            // With no launcher path registered the template is taken from the startup folder.
+            ProfileHelper.GetJobOfficeRegKey().DeleteValue("AppLauncherPath");
+            var template = Path.Combine(Application.StartupPath, "JobOfficeUpdater.config");
+            File.WriteAllText(template, Config("OrgNo", "43"));
+            try
+            {
+                profile = Profile.Get(Path.Combine(_root, UniqueName()));
+                profile.Create("env-1", false);
+                Assert.Equal("43", profile.OrgNo);
+            }
+            finally
+            {
+                File.Delete(template);
+            }
         }
 
         [Fact]
@@ -279,18 +294,18 @@ namespace ZennoVan.Common.VersionUpdater.Tests
         [Fact]
         public void LaunchStartsTheCurrentVersionWithTheProfileName()
         {
-            var profile = MakeProfile("Launched");
+            var profile = MakeProfile("Launched profile");
             Assert.Throws<FileNotFoundException>(() => profile.Launch());
 
             // A shell script stands in for the program here; it writes its argument beside itself.
             var exe = Path.Combine(profile.CurrentJobOfficePath, "JobOffice.exe");
             Directory.CreateDirectory(profile.CurrentJobOfficePath);
             File.WriteAllText(exe, "#!/bin/sh\necho \"$1\" > \"$0.tmp\" && mv \"$0.tmp\" \"$0.args\"\n");
-            Process.Start("chmod", "+x " + exe).WaitForExit();
+            Process.Start("chmod", "+x \"" + exe + "\"").WaitForExit();
             profile.Launch();
             for (int i = 0; i < 100 && !File.Exists(exe + ".args"); i++)
                 Thread.Sleep(100);
-            Assert.Equal("Launched\n", File.ReadAllText(exe + ".args"));
+            Assert.Equal("Launched profile\n", File.ReadAllText(exe + ".args"));
         }
 
         [Fact]
