@@ -66,7 +66,7 @@ namespace ZennoVan.Common.VersionUpdater
         public static void CloseForm()
         {
             // Without a window there is nothing to close.
-            if (_form == null)
+            if (!IsInstanciated())
                 return;
             try
             {
